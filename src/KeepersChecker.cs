@@ -1,0 +1,59 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+/// <summary>
+/// Lets this object be dragged only while every listed keeper is free.
+/// </summary>
+public class KeepersChecker : MonoBehaviour
+{
+    [SerializeField] List<PartsKeeper> partsKeeperList = new List<PartsKeeper>();
+    private MotionSwitcher motionSwitcher;
+    private void Awake()
+    {
+        motionSwitcher = GetComponent<MotionSwitcher>();
+        if (motionSwitcher == null)
+        {
+            Debug.LogError("MotionSwitcher not found!", this);
+        }
+    }
+    private void OnEnable()
+    {
+        foreach (PartsKeeper part in partsKeeperList)
+        {
+            part.OnPartAttached += CheckKeepersStatus;
+            part.OnPartDisattached += CheckKeepersStatus;
+        }
+    }
+
+    private void CheckKeepersStatus()
+    {
+        // All returns true for an empty list, so with no keepers dragging is enabled on the first
+        // event.
+        if (partsKeeperList.All(part => part.IsFree))
+        {
+            if (motionSwitcher != null)
+            {
+                motionSwitcher.ToggleDragMotion(true);
+            }
+        }
+        else
+        {
+            if (motionSwitcher != null)
+            {
+                motionSwitcher.ToggleDragMotion(false);
+            }
+        }
+    }
+
+    private void OnDisable()
+    {
+        // Unsubscribes from the same list it subscribed to, so the list should not be changed
+        // while enabled.
+        foreach (PartsKeeper part in partsKeeperList)
+        {
+            part.OnPartAttached -= CheckKeepersStatus;
+            part.OnPartDisattached -= CheckKeepersStatus;
+        }
+    }
+}
