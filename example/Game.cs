@@ -151,13 +151,17 @@ public static class Game
     private static DraggableObject Part(BodyPartConfig config, DraggableType type, Vector3 position)
     {
         var part = Make(config.partId, position, PartsLayer);
+        part.transform.localScale = new Vector3(0.9f, 0.9f, 0.9f);
         part.AddComponent<Collider>().size = new Vector3(0.8f, 0.3f, 0.3f);
         part.AddComponent<BodyPart>().config = config;
         var draggable = Draggable(part, type);
         Set(draggable, "attachPoint", Make("AttachPoint", new Vector3(0.4f, 0, 0), 0, part.transform).transform);
         Set(draggable, "trailParticles", part.AddComponent<ParticleSystem>());
         part.AddComponent<MotionSwitcher>();
-        part.AddComponent<RotatingObject>().enabled = false;
+        // Seated parts turn about their long axis, which runs through the attach point.
+        var rotating = part.AddComponent<RotatingObject>();
+        Set(rotating, "axis", Vector3.right);
+        rotating.enabled = false;
         return draggable;
     }
 
