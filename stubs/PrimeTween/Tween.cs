@@ -107,6 +107,7 @@ namespace PrimeTween
         }
     }
 
+    /// <summary>One tween's state, advanced by the runner.</summary>
     internal class Motion
     {
         public object target;

@@ -267,11 +267,13 @@ namespace UnityEngine
         public static int vSyncCount;
     }
 
+    /// <summary>Marks a field the engine sets.</summary>
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute
     {
     }
 
+    /// <summary>A heading for the inspector.</summary>
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
     public sealed class HeaderAttribute : Attribute
     {
@@ -280,6 +282,7 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>A menu entry that creates the asset.</summary>
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class CreateAssetMenuAttribute : Attribute
     {
