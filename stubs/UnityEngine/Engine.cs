@@ -35,8 +35,9 @@ namespace UnityEngine
             Input.down = Input.mouseHeld && !mouseWasHeld;
             Input.up = !Input.mouseHeld && mouseWasHeld;
             mouseWasHeld = Input.mouseHeld;
-            if (Input.down && Camera.main != null
-                && Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out RaycastHit hit, Mathf.Infinity, ~0))
+            Camera camera = Camera.main;
+            if (Input.down && camera != null
+                && Physics.Raycast(camera.ScreenPointToRay(Input.mousePosition), out RaycastHit hit, Mathf.Infinity, ~0))
                 foreach (Component component in hit.collider.gameObject.components.ToArray())
                     if (component is Behaviour { enabled: true } behaviour)
                         Send(behaviour, "OnMouseDown");
