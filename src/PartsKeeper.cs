@@ -168,6 +168,11 @@ public class PartsKeeper : MonoBehaviour, IDraggableKeeper
         OnPartDisattached?.Invoke();
     }
 
+    private void OnEnable()
+    {
+        if (currentPart != null) currentPart.OnDragStart += SeparationPart;
+    }
+
     private void OnDisable()
     {
         if (currentPart != null) currentPart.OnDragStart -= SeparationPart;

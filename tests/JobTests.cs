@@ -126,6 +126,9 @@ public class JobTests
         Player.Drag(part.transform.position, At(SocketType.RightArm));
         int detached = 0;
         keeper.OnPartDisattached += () => detached++;
+        // A keeper switched off and on again still lets its part go.
+        keeper.enabled = false;
+        keeper.enabled = true;
         Player.Press(part.transform.position);
         Assert.Empty(Game.Stats.CurrentParts);
         Assert.Null(part.transform.parent);
