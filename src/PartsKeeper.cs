@@ -170,7 +170,10 @@ public class PartsKeeper : MonoBehaviour, IDraggableKeeper
 
     private void OnEnable()
     {
-        if (currentPart != null) currentPart.OnDragStart += SeparationPart;
+        if (currentPart == null) return;
+        // Removing first keeps a part seated while the keeper was off from being subscribed twice.
+        currentPart.OnDragStart -= SeparationPart;
+        currentPart.OnDragStart += SeparationPart;
     }
 
     private void OnDisable()
