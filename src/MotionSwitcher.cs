@@ -14,18 +14,18 @@ public class MotionSwitcher : MonoBehaviour
         rotatingMotion = GetComponent<RotatingObject>();
     }
 
-    public void ToggleDragMotion(bool isTongleValue)
+    public void ToggleDragMotion(bool isToggleValue)
     {
         if (draggableMotion == null)
             return;
         // Disabling the component stops its Update, so no new drag can begin, but its collider
         // stays as it was.
-        draggableMotion.enabled = isTongleValue;
+        draggableMotion.enabled = isToggleValue;
     }
-    public void ToggleRotationMotion(bool isTongleValue)
+    public void ToggleRotationMotion(bool isToggleValue)
     {
         if (rotatingMotion == null)
             return;
-        rotatingMotion.enabled = isTongleValue;
+        rotatingMotion.enabled = isToggleValue;
     }
 }
