@@ -19,10 +19,10 @@ public class KeepersChecker : MonoBehaviour
     }
     private void OnEnable()
     {
-        foreach (PartsKeeper part in partsKeeperList)
+        foreach (PartsKeeper keeper in partsKeeperList)
         {
-            part.OnPartAttached += CheckKeepersStatus;
-            part.OnPartDisattached += CheckKeepersStatus;
+            keeper.OnPartAttached += CheckKeepersStatus;
+            keeper.OnPartDisattached += CheckKeepersStatus;
         }
     }
 
@@ -30,7 +30,7 @@ public class KeepersChecker : MonoBehaviour
     {
         // All returns true for an empty list, so with no keepers dragging is enabled on the first
         // event.
-        if (partsKeeperList.All(part => part.IsFree))
+        if (partsKeeperList.All(keeper => keeper.IsFree))
         {
             if (motionSwitcher != null)
             {
@@ -50,10 +50,10 @@ public class KeepersChecker : MonoBehaviour
     {
         // Unsubscribes from the same list it subscribed to, so the list should not be changed
         // while enabled.
-        foreach (PartsKeeper part in partsKeeperList)
+        foreach (PartsKeeper keeper in partsKeeperList)
         {
-            part.OnPartAttached -= CheckKeepersStatus;
-            part.OnPartDisattached -= CheckKeepersStatus;
+            keeper.OnPartAttached -= CheckKeepersStatus;
+            keeper.OnPartDisattached -= CheckKeepersStatus;
         }
     }
 }
