@@ -57,8 +57,8 @@ public class DragManager : MonoBehaviour
             return;
         // The nearer hit along the ray is used, so the object stays in front of whichever plane
         // the ray meets first.
-        float mainScalar = Mathf.Min(mainEnter, outsideEnter);
-        Vector3 rayPoint = camRay.GetPoint(mainScalar);
+        float nearerEnter = Mathf.Min(mainEnter, outsideEnter);
+        Vector3 rayPoint = camRay.GetPoint(nearerEnter);
 
         currentDrag.OnDrag(rayPoint);
     }
