@@ -97,7 +97,7 @@ public class DraggableObject : MonoBehaviour
 
     public void SetCurrentKeeper(IDraggableKeeper keeper)
     {
-        // Registering the same keeper twice is skipped, so the keeper is never registered twice.
+        // Setting the keeper it already has does nothing, so no keeper is registered twice.
         if (currentKeeper == keeper)
             return;
 

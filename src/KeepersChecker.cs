@@ -28,8 +28,7 @@ public class KeepersChecker : MonoBehaviour
 
     private void CheckKeepersStatus()
     {
-        // All returns true for an empty list, so with no keepers dragging is enabled on the first
-        // event.
+        // Runs only on a listed keeper's event, so an empty list never toggles dragging.
         if (partsKeeperList.All(keeper => keeper.IsFree))
         {
             if (motionSwitcher != null)
